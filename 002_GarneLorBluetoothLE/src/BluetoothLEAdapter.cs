@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using PELVENOR.Windows;
+using Windows.Foundation;
+using Windows.Foundation.Metadata;
+using Windows.Networking.Proximity;
+
+namespace GarneLor.Bluetooth.LE
+{
+    /// <summary>
+    /// Bluetooth LE Adapter
+    /// </summary>
+    internal class BluetoothLEAdapter
+    {
+        /// <summary>
+        /// Flag bits combine in the helper's exit code. This value has no Result bit set, so Open
+        /// and Close report false when the helper cannot be run.
+        /// </summary>
+        internal static readonly int Error = 0xA000;
+        internal static readonly int Result = 0x0001;
+        internal static readonly int State = 0x0002;
+
+        internal static readonly int IsLowEnergySupported = 0x0004;
+        internal static readonly int IsPeripheralRoleSupported = 0x0008;
+        internal static readonly int IsCentralRoleSupported = 0x0010;
+
+        /// <summary>
+        /// An empty value sends only "state", which queries the radio. "1" switches it on and "0"
+        /// switches it off.
+        /// </summary>
+        public static int RunProcess(string value = "")
+        {
+            try
+            {
+                // The helper folder is picked by the operating system's bitness, not by this
+                // process's bitness.
+                string platford = (Environment.Is64BitOperatingSystem ? "x64" : "x86");
+                Process p = Process.Start(new ProcessStartInfo()
+                {
+                    FileName = AppDomain.CurrentDomain.BaseDirectory + platford + @"\GarneLor.Bluetooth.Adapter.exe",
+                    Arguments = "state " + value,
+                    UseShellExecute = false,
+                    CreateNoWindow = true,
+
+                    WindowStyle = ProcessWindowStyle.Hidden, //WindowStyle设置为ProcessWindowStyle.Hidden 
+                    RedirectStandardOutput = true
+                });
+
+                p.WaitForExit();
+
+                Logger.Debug(string.Format("Bluetooth adapater executed, exitCode:{0:X}", p.ExitCode));
+
+                return p.ExitCode;
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e);
+            }
+
+            return Error;
+        }
+
+        public static bool Open()
+        {
+            // Only the Result bit decides success. The other flag bits are ignored here.
+            if ((RunProcess("1") & Result) == Result)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public static bool Close()
+        {
+            if ((RunProcess("0") & Result) == Result)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public static int GetState()
+        {
+            return RunProcess();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace GarneLor.Metadata
+{
+    public class BluetoothDisconnectionEventArgs : EventArgs
+    {
+        public KbBluetoothDevice Device { get; set; }
+
+        public BluetoothDisconnectionEventArgs(KbBluetoothDevice deviceId)
+        {
+            Device = deviceId;
+        }
+    }
+}
