@@ -10,7 +10,7 @@ namespace GarneLor.Metadata
     {
         private static readonly int HEADER_LENGTH = 4;
         private static HashSet<short> SPLIT_COMMAND = new HashSet<short>() { 0x1003, 0x1004, 0x1005 };
-        private static Assembly _assembly = Assembly.GetCallingAssembly();
+        private static Assembly _assembly = typeof(BLEMessageBuilder).Assembly;
         private static byte[] _dataBytes = null;
 
         public static KbBLEMessage CreateBLEMessage(byte[] data)

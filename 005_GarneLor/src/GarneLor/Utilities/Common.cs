@@ -120,7 +120,7 @@ namespace GarneLor.Utilities
         /// <param name="head"></param>
         /// <param name="tail"></param>
         /// <returns></returns>
-        public static byte[] AppendBytes(byte[] head, byte[] tail)
+        public static byte[] AppendBytes(this byte[] head, byte[] tail)
         {
             // Both arrays must be non-null; an empty head or tail simply yields a copy of the
             // other.
@@ -155,7 +155,7 @@ namespace GarneLor.Utilities
         /// <param name="bytes"></param>
         /// <param name="start"></param>
         /// <returns></returns>
-        public static byte[] GetRangeWithStart(byte[] bytes, int start)
+        public static byte[] GetRangeWithStart(this byte[] bytes, int start)
         {
             // start equal to bytes.Length yields an empty array; for example, 10 bytes with start
             // 3 gives the last 7.

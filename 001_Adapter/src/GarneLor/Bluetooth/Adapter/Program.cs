@@ -1,5 +1,4 @@
 using Windows.Devices.Bluetooth;
-using Windows.Devices.Bluetooth.Advertisement;
 using Windows.Devices.Radios;
 using System;
 
