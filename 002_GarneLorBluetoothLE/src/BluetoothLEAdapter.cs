@@ -1,10 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using PELVENOR.Windows;
 using Windows.Foundation;
 using Windows.Foundation.Metadata;
-using Windows.Networking.Proximity;
 
 namespace GarneLor.Bluetooth.LE
 {

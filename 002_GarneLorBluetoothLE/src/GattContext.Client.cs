@@ -120,6 +120,23 @@ namespace GarneLor.Bluetooth.LE
         }
 
         /// <summary>
+        /// Stops the watcher and lets go of it, so late events from it are dropped. The flag says
+        /// whether enumeration is to go on later.
+        /// </summary>
+        public void StopEnumeration(bool isContinue)
+        {
+            IsContinue = isContinue;
+            if (deviceWatcher != null)
+            {
+                if (deviceWatcher.Status == DeviceWatcherStatus.Started || deviceWatcher.Status == DeviceWatcherStatus.EnumerationCompleted)
+                {
+                    deviceWatcher.Stop();
+                }
+                deviceWatcher = null;
+            }
+        }
+
+        /// <summary>
         /// device watcher add LE device.
         /// Setup device to our management structure, GattBluetoothLEDevice class.
         /// Signal event to UI for add device to list.

@@ -142,9 +142,9 @@ namespace GarneLor.Bluetooth.LE
             }
             else if (response != null && response.IsCompleted == false)
             {
-                // A partial message is acknowledged with BluetoothOk to the sender only. The task
+                // A partial message is acknowledged with OK to the sender only. The task
                 // is not awaited, so this handler returns before the notification is sent.
-                WriteCommandAsync(BackPackage.Response(ErrorCode.BluetoothOk, response), e.DeviceId);
+                WriteCommandAsync(BackPackage.Response(ErrorCode.OK, response), e.DeviceId);
                 Logger.Info($"Value changed, uncomplete message:{response.Command:X}, seq:{response.SequenceID}, length:{val.Length}");
             }
             else
