@@ -3,7 +3,12 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using GarneLor.Bluetooth.LE;
+using GarneLor.HWR;
 using GarneLor.Metadata;
+using NLog;
+using NLog.Config;
+using NLog.Filters;
+using NLog.Targets;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 
@@ -11,7 +16,8 @@ namespace GarneLor.Example
 {
     /// <summary>
     /// The host's part of a pairing: turns the radio on, publishes the GATT services, lets the
-    /// stand-in keyboard of stubs/Windows say hello (a 1001 message), prints it and stops.
+    /// stand-in keyboard of stubs/Windows say hello (a 1001 message), prints it and stops; then
+    /// starts the handwriting engine and prints what its licence check and start callback said.
     /// </summary>
     class Program
     {
@@ -49,6 +55,13 @@ namespace GarneLor.Example
                 }
                 server.StopPublishAdvertisement();
             }
+
+            // Only the engine's licence verification is shown of the log.
+            var rule = new LoggingRule("AlroLio", LogLevel.Info, new ConsoleTarget() { Layout = "${message}" });
+            rule.Filters.Add(new WhenContainsFilter() { Layout = "${message}", Substring = "Verify code", Action = FilterResult.Log });
+            rule.FilterDefaultAction = FilterResult.Ignore;
+            LogManager.Configuration = new LoggingConfiguration() { LoggingRules = { rule } };
+            new HWREngine(started => Console.WriteLine($"Handwriting engine started: {started}")).Release();
             return 0;
         }
 

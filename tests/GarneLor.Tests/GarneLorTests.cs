@@ -19,13 +19,20 @@ namespace GarneLor.Tests
             Plain
         }
 
-        [Fact]
-        public void LoggerMessagesReachTheAlroLioLogger()
+        // Keeps what reaches NLog's "AlroLio" logger.
+        internal static MemoryTarget CaptureLog()
         {
             var target = new MemoryTarget("memory") { Layout = "${logger}|${level}|${message}|${exception:format=message}" };
             var config = new LoggingConfiguration();
             config.AddRuleForAllLevels(target, "AlroLio");
             LogManager.Configuration = config;
+            return target;
+        }
+
+        [Fact]
+        public void LoggerMessagesReachTheAlroLioLogger()
+        {
+            var target = CaptureLog();
 
             Logger.Info("started");
             Logger.InfoFormatted("device {0}", "kb-1");
