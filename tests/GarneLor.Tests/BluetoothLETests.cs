@@ -22,8 +22,8 @@ namespace GarneLor.Tests
         // separator that a program's own domain has, and BluetoothLEAdapter appends "x64\..." to it.
         static BluetoothLETests()
         {
-            var setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AppDomain.CurrentDomain);
-            if (!setup.ApplicationBase.EndsWith("/"))
+            var setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(AppDomain.CurrentDomain);
+            if (setup != null && !setup.ApplicationBase.EndsWith("/"))
                 setup.ApplicationBase += "/";
         }
 

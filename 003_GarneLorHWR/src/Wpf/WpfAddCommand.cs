@@ -18,16 +18,28 @@ namespace GarneLor.HWR.Wpf
 
         public void Do()
         {
-            if (Params == null) { throw new ArgumentNullException("Params"); }
-            InkCanvas inkCanvas = Params[0] as InkCanvas;
-            (Params[1] as List<Stroke>).ForEach(s => inkCanvas.Strokes.Add(s));
+            Apply(Params, true);
         }
 
         public void Undo()
         {
-            if (Params == null) { throw new ArgumentNullException("Params"); }
-            InkCanvas inkCanvas = Params[0] as InkCanvas;
-            (Params[1] as List<Stroke>).ForEach(s => inkCanvas.Strokes.Remove(s));
+            Apply(Params, false);
+        }
+
+        /// <summary>
+        /// Adds the strokes of Params[1] to the canvas of Params[0], or removes them.
+        /// </summary>
+        internal static void Apply(List<object> objs, bool add)
+        {
+            if (objs == null) { throw new ArgumentNullException("Params"); }
+            InkCanvas inkCanvas = objs[0] as InkCanvas;
+            foreach (Stroke stroke in objs[1] as List<Stroke>)
+            {
+                if (add)
+                    inkCanvas.Strokes.Add(stroke);
+                else
+                    inkCanvas.Strokes.Remove(stroke);
+            }
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Controls;
-using System.Windows.Ink;
 using GarneLor.HWR.History;
 
 namespace GarneLor.HWR.Wpf
@@ -18,16 +16,12 @@ namespace GarneLor.HWR.Wpf
 
         public void Do()
         {
-            if (Params == null) { throw new ArgumentNullException("Params"); }
-            InkCanvas inkCanvas = Params[0] as InkCanvas;
-            (Params[1] as List<Stroke>).ForEach(s => inkCanvas.Strokes.Remove(s));
+            WpfAddCommand.Apply(Params, false);
         }
 
         public void Undo()
         {
-            if (Params == null) { throw new ArgumentNullException("Params"); }
-            InkCanvas inkCanvas = Params[0] as InkCanvas;
-            (Params[1] as List<Stroke>).ForEach(s => inkCanvas.Strokes.Add(s));
+            WpfAddCommand.Apply(Params, true);
         }
     }
 }
