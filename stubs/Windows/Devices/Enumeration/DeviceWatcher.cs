@@ -9,7 +9,6 @@ namespace Windows.Devices.Enumeration
 {
     public enum DeviceInformationKind
     {
-        Unknown = 0,
         AssociationEndpoint = 5
     }
 

@@ -8,18 +8,13 @@ namespace Windows.Devices.Radios
 {
     public enum RadioState
     {
-        Unknown = 0,
         On = 1,
-        Off = 2,
-        Disabled = 3
+        Off = 2
     }
 
     public enum RadioAccessStatus
     {
-        Unspecified = 0,
-        Allowed = 1,
-        DeniedByUser = 2,
-        DeniedBySystem = 3
+        Allowed = 1
     }
 
     public sealed class Radio

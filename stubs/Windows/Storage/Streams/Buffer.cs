@@ -4,7 +4,6 @@ namespace Windows.Storage.Streams
 {
     public interface IBuffer
     {
-        uint Length { get; }
     }
 
     internal sealed class ByteBuffer : IBuffer
@@ -15,8 +14,6 @@ namespace Windows.Storage.Streams
         {
             Bytes = (byte[])bytes.Clone();
         }
-
-        public uint Length => (uint)Bytes.Length;
     }
 
     public sealed class DataWriter

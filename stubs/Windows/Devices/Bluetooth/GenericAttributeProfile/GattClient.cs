@@ -11,9 +11,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 {
     public enum GattClientCharacteristicConfigurationDescriptorValue
     {
-        None = 0,
-        Notify = 1,
-        Indicate = 2
+        Notify = 1
     }
 
     public sealed class GattDeviceServicesResult
@@ -35,8 +33,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         {
             Characteristics = characteristics;
         }
-
-        public GattCommunicationStatus Status => GattCommunicationStatus.Success;
 
         public IReadOnlyList<GattCharacteristic> Characteristics { get; }
     }
@@ -85,11 +81,8 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         public IAsyncOperation<GattCommunicationStatus> WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue clientCharacteristicConfigurationDescriptorValue)
         {
             lock (peripheral.Subscribers)
-            {
-                peripheral.Subscribers.Remove(this);
-                if (clientCharacteristicConfigurationDescriptorValue != GattClientCharacteristicConfigurationDescriptorValue.None)
+                if (!peripheral.Subscribers.Contains(this))
                     peripheral.Subscribers.Add(this);
-            }
             return new AsyncOperation<GattCommunicationStatus>(GattCommunicationStatus.Success);
         }
 

@@ -14,7 +14,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     [Flags]
     public enum GattCharacteristicProperties : uint
     {
-        None = 0,
         Read = 2,
         WriteWithoutResponse = 4,
         Write = 8,
@@ -68,18 +67,17 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
     public sealed class GattServiceProvider
     {
-        private GattServiceProvider(Guid serviceUuid)
+        private GattServiceProvider()
         {
-            Service = new GattLocalService(serviceUuid);
         }
 
-        public GattLocalService Service { get; }
+        public GattLocalService Service { get; } = new GattLocalService();
 
         /// <summary>Refused while the radio is off.</summary>
         public static IAsyncOperation<GattServiceProviderResult> CreateAsync(Guid serviceUuid)
         {
             var result = new Radio().State == RadioState.On
-                ? new GattServiceProviderResult(BluetoothError.Success, new GattServiceProvider(serviceUuid))
+                ? new GattServiceProviderResult(BluetoothError.Success, new GattServiceProvider())
                 : new GattServiceProviderResult(BluetoothError.RadioNotAvailable, null);
             return new AsyncOperation<GattServiceProviderResult>(result);
         }
@@ -99,13 +97,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
     public sealed class GattLocalService
     {
-        internal GattLocalService(Guid uuid)
-        {
-            Uuid = uuid;
-        }
-
-        public Guid Uuid { get; }
-
         internal List<GattLocalCharacteristic> Characteristics { get; } = new List<GattLocalCharacteristic>();
 
         public IAsyncOperation<GattLocalCharacteristicResult> CreateCharacteristicAsync(Guid characteristicUuid, GattLocalCharacteristicParameters parameters)
@@ -314,11 +305,9 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
         public GattWriteOption Option { get; }
 
-        public GattRequestState State { get; private set; }
-
+        /// <summary>The stand-in central takes the write when the deferral completes.</summary>
         public void Respond()
         {
-            State = GattRequestState.Completed;
         }
     }
 
