@@ -12,21 +12,19 @@ namespace GarneLor.Bluetooth.LE
     {
         private readonly Guid _serviceUuid;
         private readonly Guid _characteristicUuid;
-        private readonly GattCharacteristicProperties _properties;
         private GattServiceProvider _serviceProvider;
 
         /// <summary>
         /// What GenericGattCharacteristic's handlers serve: reads, both kinds of write, and
         /// notifications.
         /// </summary>
-        protected static readonly GattCharacteristicProperties ServedProperties = GattCharacteristicProperties.Read
+        private static readonly GattCharacteristicProperties ServedProperties = GattCharacteristicProperties.Read
             | GattCharacteristicProperties.Write | GattCharacteristicProperties.WriteWithoutResponse | GattCharacteristicProperties.Notify;
 
-        protected GenericGattService(Guid serviceUuid, Guid characteristicUuid, GattCharacteristicProperties properties)
+        protected GenericGattService(Guid serviceUuid, Guid characteristicUuid)
         {
             _serviceUuid = serviceUuid;
             _characteristicUuid = characteristicUuid;
-            _properties = properties;
         }
 
         public GattServerContext Context { get; set; }
@@ -49,7 +47,7 @@ namespace GarneLor.Bluetooth.LE
             _serviceProvider = result.ServiceProvider;
 
             GattLocalCharacteristic characteristic = null;
-            var parameters = new GattLocalCharacteristicParameters() { CharacteristicProperties = _properties };
+            var parameters = new GattLocalCharacteristicParameters() { CharacteristicProperties = ServedProperties };
             GattServicesHelper.GetCharacteristicsFromResult(await _serviceProvider.Service.CreateCharacteristicAsync(_characteristicUuid, parameters), ref characteristic);
             if (characteristic == null)
             {

@@ -3,7 +3,7 @@ namespace GarneLor.Bluetooth.LE
     public class KbCommandGattService : GenericGattService
     {
         public KbCommandGattService()
-            : base(GattServiceUuidHelper.CommandServiceUuid, GattServiceUuidHelper.CommandCharUuid, ServedProperties)
+            : base(GattServiceUuidHelper.CommandServiceUuid, GattServiceUuidHelper.CommandCharUuid)
         {
         }
     }
@@ -11,7 +11,7 @@ namespace GarneLor.Bluetooth.LE
     public class KbKeepaliveGattService : GenericGattService
     {
         public KbKeepaliveGattService()
-            : base(GattServiceUuidHelper.KeepaliveServiceUuid, GattServiceUuidHelper.KeepaliveCharUuid, ServedProperties)
+            : base(GattServiceUuidHelper.KeepaliveServiceUuid, GattServiceUuidHelper.KeepaliveCharUuid)
         {
         }
     }

@@ -107,9 +107,9 @@ namespace Windows.Devices.Bluetooth
                     peripherals.Remove(peripheral);
                 running = watchers.ToList();
             }
+            var update = new DeviceInformationUpdate(peripheral.Id, removed ? new Dictionary<string, object>() : peripheral.Properties());
             foreach (var watcher in running)
             {
-                var update = new DeviceInformationUpdate(peripheral.Id, removed ? new Dictionary<string, object>() : peripheral.Properties());
                 if (removed)
                     watcher.RaiseRemoved(update);
                 else
