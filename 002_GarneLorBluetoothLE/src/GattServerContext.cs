@@ -116,12 +116,12 @@ namespace GarneLor.Bluetooth.LE
                     // checks no longer see this device.
                     gattSession.Dispose();
                     generic.Characteristic.BluetoothSessions.Remove(deviceId);
+                    // Counts only the services that still held the session, so the first report
+                    // of a leaving client raises the event and later ones do not. The event then
+                    // hinges on IsConnected, so it is suppressed while any other client is still
+                    // fully connected.
+                    closed_char_cnt++;
                 }
-
-                // Counts every service, whether or not it held a session. The event then hinges on
-                // IsConnected, so it is suppressed while any other client is still fully
-                // connected.
-                closed_char_cnt++;
             }
 
             if (closed_char_cnt == GattServiceUuidHelper.CHAR_COUNT && IsConnected == false)

@@ -145,7 +145,7 @@ namespace GarneLor.Tests
             Assert.Equal("kb-2", server.GetConnectedSubscribedClient());
 
             second.SetSessionStatus(GattSessionStatus.Closed);
-            Assert.Equal("kb-2", disconnected.Distinct().Single());
+            Assert.Equal(new[] { "kb-2" }, disconnected);
             Assert.False(server.IsConnected);
             Assert.Equal("", server.GetConnectedSubscribedClient());
         }

@@ -40,15 +40,17 @@ namespace GarneLor.Tests
             Assert.Empty(overlay.Ink.Strokes);
             Assert.True(HistoryManager.CanRedo);
             HistoryManager.Redo();
-            var redone = Assert.Single(overlay.Ink.Strokes);
-            Assert.Equal(Points, redone.GetPoints());
+            Assert.Equal(Points, Assert.Single(overlay.Ink.Strokes).GetPoints());
+            HistoryManager.Undo();
+            Assert.Empty(overlay.Ink.Strokes);
 
-            overlay.Ink.DeleteStroke(redone);
-            HistoryManager.RemoveCommand(new List<object> { overlay, new List<Stroke> { redone } });
+            var erased = overlay.Ink.CreateStroke(Points);
+            overlay.Ink.DeleteStroke(erased);
+            HistoryManager.RemoveCommand(new List<object> { overlay, new List<Stroke> { erased } });
             Assert.IsType<RemoveCommand>(HistoryManager.Undo());
             Assert.Equal(Points, Assert.Single(overlay.Ink.Strokes).GetPoints());
             HistoryManager.Redo();
-            Assert.Single(overlay.Ink.Strokes);
+            Assert.Empty(overlay.Ink.Strokes);
             Assert.False(HistoryManager.CanRedo);
         }
 

@@ -22,12 +22,12 @@ namespace GarneLor.HWR.History
                 throw new ArgumentNullException("Params");
             }
 
-            // Redo creates new strokes from the saved points rather than re-adding the original
-            // stroke objects.
+            // Redo creates new strokes from the saved points and keeps them in place of the
+            // originals, so a later Undo deletes the strokes that are in the ink.
             var inkCanvas = Params[0] as InkOverlay;
-            (Params[1] as List<Microsoft.Ink.Stroke>).ForEach(s =>
+            Params[1] = (Params[1] as List<Microsoft.Ink.Stroke>).ConvertAll(s =>
             {
-                inkCanvas.Ink.CreateStroke(s.GetPoints());
+                return inkCanvas.Ink.CreateStroke(s.GetPoints());
             });
         }
 

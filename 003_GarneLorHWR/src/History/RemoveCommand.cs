@@ -26,9 +26,9 @@ namespace GarneLor.HWR.History
             if (Params == null) { throw new ArgumentNullException("Params"); };
             InkOverlay inkCanvas = Params[0] as InkOverlay;
             List<Stroke> strokes = Params[1] as List<Stroke>;
-            // Undo rebuilds each stroke from its points, so the restored strokes are new objects;
-            // a later Do deletes the originals, not these.
-            strokes.ForEach(s => inkCanvas.Ink.CreateStroke(s.GetPoints()));
+            // Undo rebuilds each stroke from its points and keeps the new objects in place of the
+            // originals, so a later Do deletes the restored strokes.
+            Params[1] = strokes.ConvertAll(s => inkCanvas.Ink.CreateStroke(s.GetPoints()));
         }
     }
 }

@@ -7,7 +7,7 @@ namespace GarneLor.HWR.Wpf
     /// Static undo/redo history shared by every WPF ink canvas; the two stacks start empty and hold
     /// commands whose Params carry the canvas and strokes.
     /// </summary>
-    class WpfHistoryManager
+    public class WpfHistoryManager
     {
         private static Stack<ICommand> _undoCommands;
         private static Stack<ICommand> _redoCommands;
