@@ -12,8 +12,9 @@ namespace GarneLor.Bluetooth.LE
     internal class BluetoothLEAdapter
     {
         /// <summary>
-        /// Flag bits combine in the helper's exit code. This value has no Result bit set, so Open
-        /// and Close report false when the helper cannot be run.
+        /// Flag bits combine in the helper's exit code. The helper's usage and runtime error codes
+        /// (0xA001 to 0xA006) and this value carry these bits, so Open and Close report false for
+        /// them and when the helper cannot be run.
         /// </summary>
         internal static readonly int Error = 0xA000;
         internal static readonly int Result = 0x0001;
@@ -34,7 +35,7 @@ namespace GarneLor.Bluetooth.LE
                 // The helper folder is picked by the operating system's bitness, not by this
                 // process's bitness.
                 string platford = (Environment.Is64BitOperatingSystem ? "x64" : "x86");
-                Process p = Process.Start(new ProcessStartInfo()
+                using (Process p = Process.Start(new ProcessStartInfo()
                 {
                     FileName = AppDomain.CurrentDomain.BaseDirectory + platford + @"\GarneLor.Bluetooth.Adapter.exe",
                     Arguments = "state " + value,
@@ -43,13 +44,14 @@ namespace GarneLor.Bluetooth.LE
 
                     WindowStyle = ProcessWindowStyle.Hidden, //WindowStyle设置为ProcessWindowStyle.Hidden 
                     RedirectStandardOutput = true
-                });
+                }))
+                {
+                    p.WaitForExit();
 
-                p.WaitForExit();
+                    Logger.Debug(string.Format("Bluetooth adapater executed, exitCode:{0:X}", p.ExitCode));
 
-                Logger.Debug(string.Format("Bluetooth adapater executed, exitCode:{0:X}", p.ExitCode));
-
-                return p.ExitCode;
+                    return p.ExitCode;
+                }
             }
             catch (Exception e)
             {
@@ -61,8 +63,9 @@ namespace GarneLor.Bluetooth.LE
 
         public static bool Open()
         {
-            // Only the Result bit decides success. The other flag bits are ignored here.
-            if ((RunProcess("1") & Result) == Result)
+            // The Result bit decides success unless the code is an error code. The other flag bits
+            // are ignored here.
+            if ((RunProcess("1") & (Error | Result)) == Result)
             {
                 return true;
             }
@@ -72,7 +75,7 @@ namespace GarneLor.Bluetooth.LE
 
         public static bool Close()
         {
-            if ((RunProcess("0") & Result) == Result)
+            if ((RunProcess("0") & (Error | Result)) == Result)
             {
                 return true;
             }

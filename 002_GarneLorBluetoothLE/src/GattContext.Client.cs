@@ -310,10 +310,10 @@ namespace GarneLor.Bluetooth.LE
             GattBluetoothLEDevice bluetoothLEDisplay = new GattBluetoothLEDevice(deviceInfo, this);
 
             // A device qualifies if any one of the three flags is true. A property missing from
-            // the dictionary counts as false.
-            if ((deviceInfo.Properties.Keys.Contains("System.Devices.Aep.Bluetooth.Le.IsConnectable") && (bool)deviceInfo.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"]) ||
-                (deviceInfo.Properties.Keys.Contains("System.Devices.Aep.IsConnected") && (bool)deviceInfo.Properties["System.Devices.Aep.IsConnected"]) ||
-                (deviceInfo.Properties.Keys.Contains("System.Devices.Aep.IsPaired") && (bool)deviceInfo.Properties["System.Devices.Aep.IsPaired"]))
+            // the dictionary, or one without a value, counts as false.
+            if ((deviceInfo.Properties.Keys.Contains("System.Devices.Aep.Bluetooth.Le.IsConnectable") && deviceInfo.Properties["System.Devices.Aep.Bluetooth.Le.IsConnectable"] is true) ||
+                (deviceInfo.Properties.Keys.Contains("System.Devices.Aep.IsConnected") && deviceInfo.Properties["System.Devices.Aep.IsConnected"] is true) ||
+                (deviceInfo.Properties.Keys.Contains("System.Devices.Aep.IsPaired") && deviceInfo.Properties["System.Devices.Aep.IsPaired"] is true))
             {
                 isTargetDevice = true;
             }
@@ -376,9 +376,19 @@ namespace GarneLor.Bluetooth.LE
             // An empty id is rejected the same way as null.
             if (string.IsNullOrEmpty(deviceId)) throw new ArgumentNullException(nameof(deviceId));
 
-            if (BluetoothLEDevices.TryGetValue(deviceId, out var find) == false)
+            GattBluetoothLEDevice find;
+            try
             {
-                return false;
+                await BluetoothLEDevicesLock.WaitAsync();
+
+                if (BluetoothLEDevices.TryGetValue(deviceId, out find) == false)
+                {
+                    return false;
+                }
+            }
+            finally
+            {
+                BluetoothLEDevicesLock.Release();
             }
 
             // Device is set before connecting and stays set even when Connect returns false.
@@ -440,10 +450,15 @@ namespace GarneLor.Bluetooth.LE
                 BluetoothLEDevicesLock.Wait();
                 foreach (GattBluetoothLEDevice device in BluetoothLEDevices.Values)
                 {
-                    device.Dispose();
+                    // The connected device stays usable; Disconnect disposes it.
+                    if (device != Device)
+                    {
+                        device.Dispose();
+                    }
                 }
 
                 BluetoothLEDevices.Clear();
+                unusedDevices.Clear();
 
                 GC.Collect();
             }

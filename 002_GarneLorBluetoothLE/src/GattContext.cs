@@ -40,18 +40,12 @@ namespace GarneLor.Bluetooth.LE {
             // Read the adapter state once, so every flag below is tested against the same
             // snapshot.
             int stateTmp = BluetoothLEAdapter.GetState();
-            // Each test needs all bits of its mask, not just one. Without the Result bits no flag
-            // is read and the method returns false.
+            // Each test needs all bits of its mask, not just one, and sets its flag or clears it.
+            // Without the Result bits no flag is read and the method returns false.
             if ((stateTmp & BluetoothLEAdapter.Result) == BluetoothLEAdapter.Result) {
-                if ((stateTmp & BluetoothLEAdapter.IsPeripheralRoleSupported) == BluetoothLEAdapter.IsPeripheralRoleSupported) {
-                    this.IsPeripheralRoleSupported = true;
-                }
-                if ((stateTmp & BluetoothLEAdapter.IsCentralRoleSupported) == BluetoothLEAdapter.IsCentralRoleSupported) {
-                    this.IsCentralRoleSupported = true;
-                }
-                if ((stateTmp & BluetoothLEAdapter.IsLowEnergySupported) == BluetoothLEAdapter.IsLowEnergySupported) {
-                    this.IsLowEnergySupported = true;
-                }
+                this.IsPeripheralRoleSupported = (stateTmp & BluetoothLEAdapter.IsPeripheralRoleSupported) == BluetoothLEAdapter.IsPeripheralRoleSupported;
+                this.IsCentralRoleSupported = (stateTmp & BluetoothLEAdapter.IsCentralRoleSupported) == BluetoothLEAdapter.IsCentralRoleSupported;
+                this.IsLowEnergySupported = (stateTmp & BluetoothLEAdapter.IsLowEnergySupported) == BluetoothLEAdapter.IsLowEnergySupported;
                 // Reports available only when low energy is supported and the State bits are also
                 // set.
                 if (this.IsLowEnergySupported && (stateTmp & BluetoothLEAdapter.State) == BluetoothLEAdapter.State) {

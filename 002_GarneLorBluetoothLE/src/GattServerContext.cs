@@ -280,7 +280,7 @@ namespace GarneLor.Bluetooth.LE
                 if (CreatedServices.Count == 0)
                 {
                     // Does nothing when the dictionary is empty after Dispose or an unavailable
-                    // adapter, so no service is started.
+                    // adapter, so no service is started and false is returned.
                     InitServices();
                 }
 
@@ -296,7 +296,7 @@ namespace GarneLor.Bluetooth.LE
 
                 Logger.Debug("Start publish advertisement...");
 
-                return true;
+                return CreatedServices.Count > 0;
             }
             catch (Exception ex)
             {

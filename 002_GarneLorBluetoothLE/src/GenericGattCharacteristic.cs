@@ -175,13 +175,18 @@ namespace GarneLor.Bluetooth.LE
         {
             // Orphans are gathered into a separate set first because removing entries from
             // BluetoothSessions while enumerating it would throw InvalidOperationException.
+            // The session status callback can run on another thread, so every access to the
+            // sessions is made under their lock.
             HashSet<String> orphanDeviceIds = new HashSet<String>();
-            foreach (KeyValuePair<String, GattSession> session in BluetoothSessions)
+            lock (_bluetoothSessions)
             {
-                // collect sessions which are obviously no longer connected
-                if (!sender.SubscribedClients.Any(s => s.Session.DeviceId.Id == session.Key))
+                foreach (KeyValuePair<String, GattSession> session in BluetoothSessions)
                 {
-                    orphanDeviceIds.Add(session.Key);
+                    // collect sessions which are obviously no longer connected
+                    if (!sender.SubscribedClients.Any(s => s.Session.DeviceId.Id == session.Key))
+                    {
+                        orphanDeviceIds.Add(session.Key);
+                    }
                 }
             }
 
@@ -193,23 +198,34 @@ namespace GarneLor.Bluetooth.LE
                 {
                     // Raised before the session is removed, so handlers can still find the device
                     // in BluetoothSessions.
-                    ClientDisconnected(this, new BluetoothDisconnectionEventArgs(new KbBluetoothDevice(deviceId, device.Name)));
+                    // A client that has gone away is no longer found, and is reported without a name.
+                    ClientDisconnected(this, new BluetoothDisconnectionEventArgs(new KbBluetoothDevice(deviceId, device?.Name)));
                 }
 
                 // remove orphan session
-                BluetoothSessions.Remove(deviceId);
+                lock (_bluetoothSessions) BluetoothSessions.Remove(deviceId);
             }
 
             foreach (GattSubscribedClient subscribedDevice in sender.SubscribedClients)
             {
                 // assign new sessions to devices
                 String deviceId = subscribedDevice.Session.DeviceId.Id;
-                // Sessions enter BluetoothSessions only when Session_SessionStatusChanged reports
-                // Active, so a device seen here is not tracked until that status event arrives.
-                if (!BluetoothSessions.ContainsKey(deviceId))
+                // Sessions enter BluetoothSessions when they are Active: a session that is Active
+                // already is tracked here, any other once Session_SessionStatusChanged reports it.
+                bool isTracked;
+                lock (_bluetoothSessions) isTracked = BluetoothSessions.ContainsKey(deviceId);
+                if (!isTracked)
                 {
-                    // track connections if a remote device connects
+                    // track connections if a remote device connects; detached first, so that
+                    // repeated changes attach the handler only once
+                    subscribedDevice.Session.SessionStatusChanged -= Session_SessionStatusChanged;
                     subscribedDevice.Session.SessionStatusChanged += Session_SessionStatusChanged;
+                    if (subscribedDevice.Session.SessionStatus == GattSessionStatus.Active)
+                    {
+                        lock (_bluetoothSessions) _bluetoothSessions[deviceId] = subscribedDevice.Session;
+                        var device = await BluetoothLEDevice.FromIdAsync(deviceId);
+                        ClientConnected?.Invoke(this, new BluetoothConnectionEventArgs(new KbBluetoothDevice(deviceId, device?.Name)));
+                    }
                 }
             }
         }
@@ -229,15 +245,15 @@ namespace GarneLor.Bluetooth.LE
             if (args.Status == GattSessionStatus.Active)
             {
                 // Save session to devices dictionary
-                _bluetoothSessions[sender.DeviceId.Id] = sender;
+                lock (_bluetoothSessions) _bluetoothSessions[sender.DeviceId.Id] = sender;
 
                 // fire on session created
-                ClientConnected?.Invoke(this, new BluetoothConnectionEventArgs(new KbBluetoothDevice(sender.DeviceId.Id, device.Name)));
+                ClientConnected?.Invoke(this, new BluetoothConnectionEventArgs(new KbBluetoothDevice(sender.DeviceId.Id, device?.Name)));
             }
             else
             {
                 // fire session closed
-                ClientDisconnected?.Invoke(this, new BluetoothDisconnectionEventArgs(new KbBluetoothDevice(sender.DeviceId.Id, device.Name)));
+                ClientDisconnected?.Invoke(this, new BluetoothDisconnectionEventArgs(new KbBluetoothDevice(sender.DeviceId.Id, device?.Name)));
             }
         }
 

@@ -130,8 +130,8 @@ namespace GarneLor.Tests
             Assert.True(first.Subscribe(CommandChar));
             first.SetSessionStatus(GattSessionStatus.Active);
             Assert.Empty(connected);
+            // Its session is Active already, so subscribing to the second one connects it.
             Assert.True(first.Subscribe(KeepaliveChar));
-            first.SetSessionStatus(GattSessionStatus.Active);
             Assert.Equal(new[] { "kb-1/Pad" }, connected);
             Assert.True(server.IsConnected);
             Assert.Equal("kb-1", server.GetConnectedSubscribedClient());
@@ -148,6 +148,14 @@ namespace GarneLor.Tests
             Assert.Equal(new[] { "kb-2" }, disconnected);
             Assert.False(server.IsConnected);
             Assert.Equal("", server.GetConnectedSubscribedClient());
+
+            // A central that has left the air is still reported when it unsubscribes.
+            var gone = Keyboard("kb-3", "Ink");
+            BluetoothAir.Clear();
+            server.StopPublishAdvertisement();
+            Assert.True(server.StartPublishAdvertisement());
+            gone.Unsubscribe(KeepaliveChar);
+            Assert.Equal(new[] { "kb-2", "kb-3" }, disconnected);
         }
 
         [Fact]
@@ -253,6 +261,11 @@ namespace GarneLor.Tests
             var value = Next(values);
             Assert.Equal(("p-1", "Pad"), (value.Device.Id, value.Device.Name));
             Assert.Equal(3, Assert.IsType<KbBLEMessage1001>(value.Message).DeviceType);
+
+            // Listing the devices anew keeps the connection.
+            client.StartEnumeration();
+            pad.Notify(KeepaliveChar, MetadataTests.Message1001("Pad", "p-1", 4));
+            Assert.Equal(4, Assert.IsType<KbBLEMessage1001>(Next(values).Message).DeviceType);
 
             pad.Drop();
             Assert.Equal("disconnected p-1", Next(events));
