@@ -141,10 +141,9 @@ namespace GarneLor.HWR
 
                         _engine.SetLogDir(logDir);
                         _engine.SetDebugLevel(ENGINE_LOG_LEVEL);
-                        // The success callback fires after Start and the log setup. An exception
-                        // anywhere in this block reports false instead.
-                        InitEditor();
-                        _action?.Invoke(true);
+                        // The callback fires after Start and the log setup, and reports whether the
+                        // editor opened. An exception anywhere in this block reports false instead.
+                        _action?.Invoke(InitEditor());
                     }
                     catch (Exception ex)
                     {

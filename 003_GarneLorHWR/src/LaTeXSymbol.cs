@@ -32,7 +32,7 @@ namespace GarneLor.HWR
             { "\\AE" ,"Æ" },
             { "\\mathsterling" ,"£" },
             { "\\sun" ,"☉" },
-            { "\\textcent" ,"₵" },
+            { "\\textcent" ,"¢" },
         };
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace GarneLor.HWR
         public static readonly Dictionary<string, string> UnsupportSymbols = new Dictionary<string, string>() {
             { "\\texteuro", "€" },
             { "\\textwon", "₩" } ,
-            { "\\textcent" ,"₵" },
+            { "\\textcent" ,"¢" },
         };
         /// <summary>
         /// Null or whitespace input counts as supported. Any text containing one of the keys does
