@@ -32,11 +32,14 @@ namespace GarneLor.HWR
             var values = properties.Select(p => string.Empty).ToArray();
             try
             {
-                var searcher = new ManagementObjectSearcher(string.Format("SELECT {0} FROM {1}", string.Join(",", properties), wmiClass));
-                var item = searcher.Get().Cast<ManagementObject>().First();
-                for (int i = 0; i < properties.Length; i++)
+                using (var searcher = new ManagementObjectSearcher(string.Format("SELECT {0} FROM {1}", string.Join(",", properties), wmiClass)))
+                using (var results = searcher.Get())
                 {
-                    values[i] = item[properties[i]]?.ToString() ?? string.Empty;
+                    var item = results.Cast<ManagementObject>().First();
+                    for (int i = 0; i < properties.Length; i++)
+                    {
+                        values[i] = item[properties[i]]?.ToString() ?? string.Empty;
+                    }
                 }
             }
             catch (Exception ex)

@@ -36,10 +36,12 @@ namespace GarneLor.Tests
 
             Logger.Info("started");
             Logger.InfoFormatted("device {0}", "kb-1");
+            Logger.Warn("low battery");
             Logger.Error("failed", new InvalidOperationException("boom"));
 
             Assert.Contains("AlroLio|Info|started|", target.Logs);
             Assert.Contains("AlroLio|Info|device kb-1|", target.Logs);
+            Assert.Contains("AlroLio|Warn|low battery|", target.Logs);
             Assert.Contains("AlroLio|Error|failed|boom", target.Logs);
         }
 

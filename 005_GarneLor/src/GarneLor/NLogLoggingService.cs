@@ -65,25 +65,22 @@ namespace GarneLor
                 Logging.Error(format, args);
         }
 
-        /// <summary>
-        /// Fatal messages are gated by IsFatalEnabled but written at NLog's Error level.
-        /// </summary>
         public void Fatal(object message)
         {
             if (IsFatalEnabled)
-                Logging.Error(message);
+                Logging.Fatal(message);
         }
 
         public void Fatal(object message, Exception exception)
         {
             if (IsFatalEnabled)
-                Logging.Error(exception, message.ToString());
+                Logging.Fatal(exception, message.ToString());
         }
 
         public void FatalFormat(string format, params object[] args)
         {
             if (IsFatalEnabled)
-                Logging.Error(format, args);
+                Logging.Fatal(format, args);
         }
         
         public void Info(object message)
@@ -98,25 +95,22 @@ namespace GarneLor
                 Logging.Info(format, args);
         }
         
-        /// <summary>
-        /// Warn messages are gated by IsWarnEnabled but written at NLog's Info level.
-        /// </summary>
         public void Warn(object message)
         {
             if (IsWarnEnabled)
-                Logging.Info(message);
+                Logging.Warn(message);
         }
 
         public void Warn(object message, Exception exception)
         {
             if (IsWarnEnabled)
-                Logging.Info(exception, message.ToString());
+                Logging.Warn(exception, message.ToString());
         }
 
         public void WarnFormat(string format, params object[] args)
         {
             if (IsWarnEnabled)
-                Logging.Info(format, args);
+                Logging.Warn(format, args);
         }
 
         /// <summary>

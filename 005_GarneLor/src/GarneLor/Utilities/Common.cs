@@ -96,15 +96,17 @@ namespace GarneLor.Utilities
             try
             {
                 // WMI query; it only works on Windows and needs System.Management.
-                System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-                var moc = searcher.Get();
-                var items = System.Linq.Enumerable.Cast<System.Management.ManagementObject>(moc);
-                // If the query returns no row, item is null, and the next line throws into the
-                // catch.
-                var item = System.Linq.Enumerable.FirstOrDefault(items);
+                using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (var moc = searcher.Get())
+                {
+                    var items = System.Linq.Enumerable.Cast<System.Management.ManagementObject>(moc);
+                    // If the query returns no row, item is null, and the next line throws into the
+                    // catch.
+                    var item = System.Linq.Enumerable.FirstOrDefault(items);
 
-                ProductName = item.Properties["Caption"].Value.ToString();
-                Version = item.Properties["Version"].Value.ToString();
+                    ProductName = item.Properties["Caption"].Value.ToString();
+                    Version = item.Properties["Version"].Value.ToString();
+                }
             }
             catch (Exception ex)
             {
