@@ -21,13 +21,21 @@ namespace GarneLor.Metadata
     public class BackPackage
     {
         static int seq = 0;
+        static readonly object seqLock = new object();
 
+        /// <summary>
+        /// Increment, wrap-around and read are done under one lock, so concurrent callers get
+        /// distinct ids.
+        /// </summary>
         public static byte Next()
         {
-            Interlocked.Increment(ref seq);
-            if (seq > 255)
-                Interlocked.Exchange(ref seq, 0);
-            return (byte)seq;
+            lock (seqLock)
+            {
+                Interlocked.Increment(ref seq);
+                if (seq > 255)
+                    Interlocked.Exchange(ref seq, 0);
+                return (byte)seq;
+            }
         }
 
         public static string Response(ErrorCode error, object data = null, string errorMsg = "")
