@@ -197,8 +197,8 @@ namespace GarneLor.Bluetooth.LE
                 if (ClientDisconnected != null)
                 {
                     // Raised before the session is removed, so handlers can still find the device
-                    // in BluetoothSessions.
-                    // A client that has gone away is no longer found, and is reported without a name.
+                    // in BluetoothSessions. A client that has gone away is no longer found, and is
+                    // reported without a name.
                     ClientDisconnected(this, new BluetoothDisconnectionEventArgs(new KbBluetoothDevice(deviceId, device?.Name)));
                 }
 
