@@ -34,10 +34,10 @@ namespace GarneLor.Bluetooth.LE
             {
                 // The helper folder is picked by the operating system's bitness, not by this
                 // process's bitness.
-                string platford = (Environment.Is64BitOperatingSystem ? "x64" : "x86");
+                string platform = (Environment.Is64BitOperatingSystem ? "x64" : "x86");
                 using (Process p = Process.Start(new ProcessStartInfo()
                 {
-                    FileName = AppDomain.CurrentDomain.BaseDirectory + platford + @"\GarneLor.Bluetooth.Adapter.exe",
+                    FileName = AppDomain.CurrentDomain.BaseDirectory + platform + @"\GarneLor.Bluetooth.Adapter.exe",
                     Arguments = "state " + value,
                     UseShellExecute = false,
                     CreateNoWindow = true,

@@ -179,12 +179,12 @@ namespace GarneLor.Bluetooth.LE
                 {
                     await BluetoothLEDevicesLock.WaitAsync();
 
-                    if (BluetoothLEDevices.TryGetValue(deviceInfoUpdate.Id, out var isFind))
+                    if (BluetoothLEDevices.TryGetValue(deviceInfoUpdate.Id, out var found))
                     {
-                        isFind.Update(deviceInfoUpdate);
+                        found.Update(deviceInfoUpdate);
 
                         // If name is null, maybe connecting yet.
-                        if (string.IsNullOrEmpty(isFind.DeviceInfo.Name))
+                        if (string.IsNullOrEmpty(found.DeviceInfo.Name))
                         {
                             // Returning here still runs the finally block, so the lock is
                             // released. The update has already been applied; only the notification
@@ -192,7 +192,7 @@ namespace GarneLor.Bluetooth.LE
                             return;
                         }
 
-                        BluetoothLEDeviceUpdated?.Invoke(this, new BluetoothDeviceEventArgs(new KbBluetoothDevice(isFind.DeviceInfo.Id, isFind.DeviceInfo.Name)));
+                        BluetoothLEDeviceUpdated?.Invoke(this, new BluetoothDeviceEventArgs(new KbBluetoothDevice(found.DeviceInfo.Id, found.DeviceInfo.Name)));
                     }
                     else
                     {
@@ -260,7 +260,7 @@ namespace GarneLor.Bluetooth.LE
                 {
                     await BluetoothLEDevicesLock.WaitAsync();
 
-                    if (BluetoothLEDevices.TryGetValue(deviceInfoUpdate.Id, out var isFind))
+                    if (BluetoothLEDevices.TryGetValue(deviceInfoUpdate.Id, out var found))
                     {
                         BluetoothLEDevices.Remove(deviceInfoUpdate.Id);
 
@@ -307,7 +307,7 @@ namespace GarneLor.Bluetooth.LE
             bool isTargetDevice = false;
             // This wrapper is built before the device is classified. It is disposed below if the
             // device does not qualify, so unusedDevices only ever holds the DeviceInformation.
-            GattBluetoothLEDevice bluetoothLEDisplay = new GattBluetoothLEDevice(deviceInfo, this);
+            GattBluetoothLEDevice bluetoothLEDevice = new GattBluetoothLEDevice(deviceInfo, this);
 
             // A device qualifies if any one of the three flags is true. A property missing from
             // the dictionary, or one without a value, counts as false.
@@ -326,7 +326,7 @@ namespace GarneLor.Bluetooth.LE
 
                     if (!BluetoothLEDevices.ContainsKey(deviceInfo.Id))
                     {
-                        BluetoothLEDevices.Add(deviceInfo.Id, bluetoothLEDisplay);
+                        BluetoothLEDevices.Add(deviceInfo.Id, bluetoothLEDevice);
                         // Notification of new discovery of device to UI.
                         if (!string.IsNullOrEmpty(deviceInfo.Name))
                         {
@@ -345,7 +345,7 @@ namespace GarneLor.Bluetooth.LE
                 {
                     await BluetoothLEDevicesLock.WaitAsync();
                     unusedDevices.Add(deviceInfo);
-                    bluetoothLEDisplay.Dispose();
+                    bluetoothLEDevice.Dispose();
                 }
                 finally
                 {

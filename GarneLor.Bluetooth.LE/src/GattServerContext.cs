@@ -133,19 +133,19 @@ namespace GarneLor.Bluetooth.LE
         {
             byte[] val = e.Value;
 
-            KbBLEMessage response = BLEMessageBuilder.CreateBLEMessage(val);
+            KbBLEMessage message = BLEMessageBuilder.CreateBLEMessage(val);
             // A null result means the bytes could not be parsed into a message.
-            if(response != null && response.IsCompleted)
+            if(message != null && message.IsCompleted)
             {
-                Logger.Info($"Value changed, completed message:{response.Command:X}, seq:{response.SequenceID}, length:{val.Length}");
-                CharacteristicValueChanged?.Invoke(this, new ValueChangedEventArgs(new KbBluetoothDevice(e.DeviceId, "" ), response));
+                Logger.Info($"Value changed, completed message:{message.Command:X}, seq:{message.SequenceID}, length:{val.Length}");
+                CharacteristicValueChanged?.Invoke(this, new ValueChangedEventArgs(new KbBluetoothDevice(e.DeviceId, "" ), message));
             }
-            else if (response != null && response.IsCompleted == false)
+            else if (message != null && message.IsCompleted == false)
             {
                 // A partial message is acknowledged with OK to the sender only. The task
                 // is not awaited, so this handler returns before the notification is sent.
-                WriteCommandAsync(BackPackage.Response(ErrorCode.OK, response), e.DeviceId);
-                Logger.Info($"Value changed, uncomplete message:{response.Command:X}, seq:{response.SequenceID}, length:{val.Length}");
+                WriteCommandAsync(BackPackage.Response(ErrorCode.OK, message), e.DeviceId);
+                Logger.Info($"Value changed, uncomplete message:{message.Command:X}, seq:{message.SequenceID}, length:{val.Length}");
             }
             else
             {

@@ -308,10 +308,10 @@ namespace GarneLor.Bluetooth.LE
                 GattWriteRequest request = await args.GetRequestAsync();
                 // Same contract as reads: true means the override handled the request, false lets
                 // the base store the written buffer and respond.
-                bool flag = WriteRequested(args.Session, request);
+                bool handled = WriteRequested(args.Session, request);
 
                 byte[] data = null;
-                if (!flag)
+                if (!handled)
                 {
                     this.Value = request.Value;
                     // A write without response expects no reply, so Respond is only called for
@@ -368,14 +368,14 @@ namespace GarneLor.Bluetooth.LE
 
             // Either Notify or Indicate is enough; one NotifyValueAsync call serves both kinds of
             // subscription.
-            var flag1 = this.Characteristic.CharacteristicProperties
+            var canNotify = this.Characteristic.CharacteristicProperties
                 .HasFlag(GattCharacteristicProperties.Notify);
-            var flag2 = this.Characteristic.CharacteristicProperties
+            var canIndicate = this.Characteristic.CharacteristicProperties
                 .HasFlag(GattCharacteristicProperties.Indicate);
 
-            if (flag1 || flag2)
+            if (canNotify || canIndicate)
             {
-                Logger.Debug($"NotifyValue executing: Notify:{flag1}, Indicate:{flag2}");
+                Logger.Debug($"NotifyValue executing: Notify:{canNotify}, Indicate:{canIndicate}");
                 var execResult = await this.Characteristic.NotifyValueAsync(this.Value);
 
                 // With no subscribers the result is empty and the method returns true.
@@ -406,12 +406,12 @@ namespace GarneLor.Bluetooth.LE
             if (!this.ParentService.IsPublishing)
                 return false;
 
-            var flag1 = this.Characteristic.CharacteristicProperties
+            var canNotify = this.Characteristic.CharacteristicProperties
             .HasFlag(GattCharacteristicProperties.Notify);
-            var flag2 = this.Characteristic.CharacteristicProperties
+            var canIndicate = this.Characteristic.CharacteristicProperties
                 .HasFlag(GattCharacteristicProperties.Indicate);
 
-            if (flag1 || flag2)
+            if (canNotify || canIndicate)
             {
                 var clients = this.Characteristic.SubscribedClients
                     .Where(c => c.Session.DeviceId.Id == deviceId);

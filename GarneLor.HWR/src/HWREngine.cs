@@ -251,7 +251,7 @@ namespace GarneLor.HWR
         
         public string Calculate(string latex)
         {
-            var x = "";
+            var answer = "";
             try
             {
                 Logger.Info("Calculate latex " + latex);
@@ -263,15 +263,15 @@ namespace GarneLor.HWR
                 // (mixed) fraction result.
                 if (_fractionType == FractionType.Decimals)
                 {
-                    x = result.decimalResult.ToString();
+                    answer = result.decimalResult.ToString();
                 }
                 else if (_fractionType == FractionType.Fraction)
                 {
-                    x = result.improperFractionResult.ToString();
+                    answer = result.improperFractionResult.ToString();
                 }
                 else
                 {
-                    x = result.properFractionResult.ToString();
+                    answer = result.properFractionResult.ToString();
                 }
             }
             catch (Exception e)
@@ -280,7 +280,7 @@ namespace GarneLor.HWR
             }
 
             Logger.Info("After " + latex);
-            return x;
+            return answer;
         }
 
         public string ToMathML(string latex)

@@ -39,16 +39,16 @@ namespace GarneLor.HWR
         /// Null or whitespace input is returned unchanged. Otherwise each key is replaced as a
         /// plain substring, so a key also matches inside a longer command that begins with it.
         /// </summary>
-        public static string PrepareLaTeX(string orignal)
+        public static string PrepareLaTeX(string original)
         {
-            if (!String.IsNullOrWhiteSpace(orignal))
+            if (!String.IsNullOrWhiteSpace(original))
             {
                 foreach (var kvp in Symbols)
                 {
-                    orignal = orignal.Replace(kvp.Key, kvp.Value);
+                    original = original.Replace(kvp.Key, kvp.Value);
                 }
             }
-            return orignal;
+            return original;
         }
 
         /// <summary>
@@ -64,13 +64,13 @@ namespace GarneLor.HWR
         /// Null or whitespace input counts as supported. Any text containing one of the keys does
         /// not.
         /// </summary>
-        public static bool IsSupport(string orignal)
+        public static bool IsSupport(string original)
         {
-            if (!String.IsNullOrWhiteSpace(orignal) )
+            if (!String.IsNullOrWhiteSpace(original) )
             {
                 foreach (string key in UnsupportSymbols.Keys)
                 {
-                    if (orignal.Contains(key))
+                    if (original.Contains(key))
                         return false;
                 }
             }

@@ -6,9 +6,9 @@ namespace GarneLor.Metadata
     {
         public KbBluetoothDevice Device { get; set; }
 
-        public BluetoothDisconnectionEventArgs(KbBluetoothDevice deviceId)
+        public BluetoothDisconnectionEventArgs(KbBluetoothDevice device)
         {
-            Device = deviceId;
+            Device = device;
         }
     }
 }

@@ -38,11 +38,11 @@ namespace GarneLor.Utilities
             try
             {
                 // 获取程序集
-                Assembly ass = Assembly.GetCallingAssembly();
-                if (ass != null)
+                Assembly assembly = Assembly.GetCallingAssembly();
+                if (assembly != null)
                 {
                     // 获取程序集特性
-                    object[] objs = ass.GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false);
+                    object[] objs = assembly.GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false);
                     // Only the first informational-version attribute is used.
                     if (objs.Length > 0)
                     {
