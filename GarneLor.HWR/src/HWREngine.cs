@@ -31,7 +31,7 @@ namespace GarneLor.HWR
 
         private ICalculateParams _calcParams;
 
-        private System.Action<bool> _action;
+        private Action<bool> _action;
 
         private FractionType _fractionType = FractionType.Decimals;
 
@@ -41,7 +41,7 @@ namespace GarneLor.HWR
         /// Initialisation runs synchronously here. The optional callback reports whether the engine
         /// started.
         /// </summary>
-        public HWREngine(System.Action<bool> action = null)
+        public HWREngine(Action<bool> action = null)
         {
             _action = action;
             InitEngine();

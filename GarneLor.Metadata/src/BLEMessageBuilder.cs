@@ -72,12 +72,10 @@ namespace GarneLor.Metadata
                 var typeName = string.Format(@"GarneLor.Metadata.KbBLEMessage{0:X}", command);
 
                 // create message
-                var bleMsg = _assembly.CreateInstance(typeName, true,
+                return _assembly.CreateInstance(typeName, true,
                     BindingFlags.CreateInstance, null,
                     new object[] { version, command, sequenceID, data },
                     null, null) as KbBLEMessage;
-
-                return bleMsg;
             }
             catch (Exception ex)
             {

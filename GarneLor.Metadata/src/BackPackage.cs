@@ -83,8 +83,8 @@ namespace GarneLor.Metadata
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                ms.WriteByte((byte)0);
-                byte[] command = BitConverter.GetBytes((short)4102);
+                ms.WriteByte(0);
+                byte[] command = BitConverter.GetBytes((short)0x1006);
                 Array.Reverse(command);
                 ms.Write(command, 0, 2);
                 ms.WriteByte(Next());
@@ -96,12 +96,12 @@ namespace GarneLor.Metadata
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                ms.WriteByte((byte)0);
-                byte[] command = BitConverter.GetBytes((short)4098);
+                ms.WriteByte(0);
+                byte[] command = BitConverter.GetBytes((short)0x1002);
                 Array.Reverse(command);
                 ms.Write(command, 0, 2);
                 ms.WriteByte(Next());
-                ms.WriteByte((byte)0);
+                ms.WriteByte(0);
                 return ms.ToArray();
             }
         }

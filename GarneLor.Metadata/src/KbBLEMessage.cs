@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace GarneLor.Metadata
@@ -56,12 +58,12 @@ namespace GarneLor.Metadata
             int size = stream.ReadByte();
             byte[] data = new byte[size];
             stream.Read(data, 0, size);
-            DeviceName = System.Text.Encoding.UTF8.GetString(data);
+            DeviceName = Encoding.UTF8.GetString(data);
 
             size = stream.ReadByte();
             data = new byte[size];
             stream.Read(data, 0, size);
-            DeviceId = System.Text.Encoding.UTF8.GetString(data);
+            DeviceId = Encoding.UTF8.GetString(data);
 
             DeviceType = stream.ReadByte();
         }
@@ -83,7 +85,7 @@ namespace GarneLor.Metadata
 
     public class KbBLEMessage1003 : KbBLEMessage
     {
-        public System.Collections.Generic.List<KbFavoriteItem> FavoriteItems { get; private set; }
+        public List<KbFavoriteItem> FavoriteItems { get; private set; }
 
         public KbBLEMessage1003(int version, short command, int sequenceID, byte[] data)
            : base(version, command, sequenceID, data)
@@ -92,40 +94,40 @@ namespace GarneLor.Metadata
 
         protected override void Parse(MemoryStream stream)
         {
-            this.FavoriteItems = new System.Collections.Generic.List<KbFavoriteItem>();
+            this.FavoriteItems = new List<KbFavoriteItem>();
             int favoriteTotal = stream.ReadByte();
-            if (favoriteTotal > 255) throw new System.ArgumentOutOfRangeException(string.Format(@"favorite items total({0})", favoriteTotal));
+            if (favoriteTotal > 255) throw new ArgumentOutOfRangeException(string.Format(@"favorite items total({0})", favoriteTotal));
             for (int i = 0; i < favoriteTotal; i++)
             {
                 KbFavoriteItem fi = new KbFavoriteItem();
                 int dataLength = stream.ReadByte();
-                if (dataLength > 255) throw new System.ArgumentOutOfRangeException(string.Format(@"favorite id length({0})", dataLength));
+                if (dataLength > 255) throw new ArgumentOutOfRangeException(string.Format(@"favorite id length({0})", dataLength));
                 byte[] data = new byte[dataLength];
                 stream.Read(data, 0, dataLength);
-                fi.Id = System.Text.Encoding.UTF8.GetString(data);
+                fi.Id = Encoding.UTF8.GetString(data);
 
                 dataLength = stream.ReadByte();
-                if (dataLength > 255) throw new System.ArgumentOutOfRangeException(string.Format(@"favorite name length({0})", dataLength));
+                if (dataLength > 255) throw new ArgumentOutOfRangeException(string.Format(@"favorite name length({0})", dataLength));
                 data = new byte[dataLength];
                 stream.Read(data, 0, dataLength);
-                fi.Name = System.Text.Encoding.UTF8.GetString(data);
+                fi.Name = Encoding.UTF8.GetString(data);
 
                 int latexTotal = stream.ReadByte();
-                if (latexTotal > 255) throw new System.ArgumentOutOfRangeException(string.Format(@"latex items total({0})", latexTotal));
+                if (latexTotal > 255) throw new ArgumentOutOfRangeException(string.Format(@"latex items total({0})", latexTotal));
                 for (int j = 0; j < latexTotal; j++)
                 {
                     KbLatexItem li = new KbLatexItem();
                     dataLength = stream.ReadByte();
-                    if (dataLength > 255) throw new System.ArgumentOutOfRangeException(string.Format(@"latex id length({0})", dataLength));
+                    if (dataLength > 255) throw new ArgumentOutOfRangeException(string.Format(@"latex id length({0})", dataLength));
                     data = new byte[dataLength];
                     stream.Read(data, 0, dataLength);
-                    li.Id = System.Text.Encoding.UTF8.GetString(data);
+                    li.Id = Encoding.UTF8.GetString(data);
 
                     byte[] lengthBytes = new byte[4];
                     stream.Read(lengthBytes, 0, 4);
-                    System.Array.Reverse(lengthBytes, 0, 4);
-                    dataLength = System.BitConverter.ToInt32(lengthBytes, 0);
-                    if (dataLength > 2048) throw new System.ArgumentOutOfRangeException(string.Format(@"latex length({0})", dataLength));
+                    Array.Reverse(lengthBytes, 0, 4);
+                    dataLength = BitConverter.ToInt32(lengthBytes, 0);
+                    if (dataLength > 2048) throw new ArgumentOutOfRangeException(string.Format(@"latex length({0})", dataLength));
                     data = new byte[dataLength];
                     stream.Read(data, 0, dataLength);
                     li.Latex = Encoding.UTF8.GetString(data);
@@ -146,7 +148,7 @@ namespace GarneLor.Metadata
 
     public class KbBLEMessage1005 : KbBLEMessage
     {
-        public System.Collections.Generic.List<string> Latexs { get; set; }
+        public List<string> Latexs { get; set; }
 
         public KbBLEMessage1005(int version, short command, int sequenceID, byte[] data)
             : base(version, command, sequenceID, data)
@@ -163,7 +165,7 @@ namespace GarneLor.Metadata
             byte[] data = new byte[dataLength];
             stream.Read(data, 0, dataLength);
             string[] array = Encoding.UTF8.GetString(data).Split(new string[] { "$$" }, StringSplitOptions.RemoveEmptyEntries);
-            Latexs = System.Linq.Enumerable.ToList(array);
+            Latexs = array.ToList();
         }
     }
 

@@ -62,7 +62,7 @@ namespace GarneLor
             try
             {
                 // 获取所有的设备目录
-                return (Directory.GetDirectories(ROOT)).ToList();
+                return Directory.GetDirectories(ROOT).ToList();
             }
             catch (Exception ex)
             {

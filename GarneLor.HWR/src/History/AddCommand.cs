@@ -25,7 +25,7 @@ namespace GarneLor.HWR.History
             // Redo creates new strokes from the saved points and keeps them in place of the
             // originals, so a later Undo deletes the strokes that are in the ink.
             var inkCanvas = Params[0] as InkOverlay;
-            Params[1] = (Params[1] as List<Microsoft.Ink.Stroke>).ConvertAll(s =>
+            Params[1] = (Params[1] as List<Stroke>).ConvertAll(s =>
             {
                 return inkCanvas.Ink.CreateStroke(s.GetPoints());
             });
@@ -42,7 +42,7 @@ namespace GarneLor.HWR.History
             }
 
             var inkCanvas = Params[0] as InkOverlay;
-            (Params[1] as List<Microsoft.Ink.Stroke>).ForEach(s =>
+            (Params[1] as List<Stroke>).ForEach(s =>
             {
                 inkCanvas.Ink.DeleteStroke(s);
             });

@@ -99,10 +99,10 @@ namespace GarneLor.Utilities
                 using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
                 using (var moc = searcher.Get())
                 {
-                    var items = System.Linq.Enumerable.Cast<System.Management.ManagementObject>(moc);
+                    var items = moc.Cast<System.Management.ManagementObject>();
                     // If the query returns no row, item is null, and the next line throws into the
                     // catch.
-                    var item = System.Linq.Enumerable.FirstOrDefault(items);
+                    var item = items.FirstOrDefault();
 
                     ProductName = item.Properties["Caption"].Value.ToString();
                     Version = item.Properties["Version"].Value.ToString();
