@@ -2,7 +2,6 @@ using GarneLor.Utilities;
 using Newtonsoft.Json;
 using System;
 using System.IO;
-using System.Threading;
 
 namespace GarneLor.Metadata
 {
@@ -31,9 +30,9 @@ namespace GarneLor.Metadata
         {
             lock (seqLock)
             {
-                Interlocked.Increment(ref seq);
+                seq++;
                 if (seq > 255)
-                    Interlocked.Exchange(ref seq, 0);
+                    seq = 0;
                 return (byte)seq;
             }
         }
